@@ -173,11 +173,13 @@ static std::string Answer(Model& model, const std::string& request) {
   uint64_t offset = in.get<uint64_t>(), length = in.get<uint64_t>();
   if (opcode == 'D') {  // a page of a data field's values
     std::vector<double> values;
-    for (const Region& region : model.regions)
-      if (region.results.count(id)) {
-        values = region.results.at(id);
+    for (const Region& region : model.regions) {
+      auto result = region.results.find(id);
+      if (result != region.results.end()) {
+        values = result->second;
         break;
       }
+    }
     return out.put(Slice(values, Page(values.size(), offset, length))).body;
   }
   static const Region none;
