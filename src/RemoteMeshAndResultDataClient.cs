@@ -103,9 +103,9 @@ namespace Melmedex.Study.RemoteInterface.Interop
     {
       // offset and length are forwarded unchanged, so both lists describe the same page of nodes.
       // The coordinate list follows the xxxyyyzzz packing stated in the interface.
-      GetNodes(m_pClient, regionId, offset, length, out IListCpp IdList, out IListCpp CoordList);
-      nodeIds = new ListCpp<long>(IdList);
-      nodeCoords = new ListCpp<double>(CoordList);
+      GetNodes(m_pClient, regionId, offset, length, out IListCpp idList, out IListCpp coordList);
+      nodeIds = new ListCpp<long>(idList);
+      nodeCoords = new ListCpp<double>(coordList);
     }
 
     /// <summary>
@@ -131,9 +131,9 @@ namespace Melmedex.Study.RemoteInterface.Interop
       // Passing -1 as elementType selects all element types, as the interface states.
       // elementNodeIds is flat and is read with elementNodeCounts. For counts [4, 3] it holds 7
       // IDs: the first four belong to the first element and the next three to the second.
-      GetElements(m_pClient, regionId, elementType, offset, length, out IListCpp IdList, out IListCpp typeList,
+      GetElements(m_pClient, regionId, elementType, offset, length, out IListCpp idList, out IListCpp typeList,
           out IListCpp countList, out IListCpp nodeIdList);
-      elementIds = new ListCpp<long>(IdList);
+      elementIds = new ListCpp<long>(idList);
       elementTypes = new ListCpp<int>(typeList);
       elementNodeCounts = new ListCpp<int>(countList);
       elementNodeIds = new ListCpp<long>(nodeIdList);
